@@ -243,10 +243,10 @@ namespace ObbeZa.Class
 
                                 lDestinationStream.Write(lBuffer, 0, lSourceBytes);
                                 lCurrentFileSize += lSourceBytes;
+                                lCBackupFile.pFileSize = lCurrentFileSize;
 
                                 if (lCurrentFileSize > lMaximumFileSize)
                                 {
-                                    lCBackupFile.pFileSize = lCurrentFileSize;
                                     lDestinationStream.Close();
                                     lDestinationStream.Dispose();
                                     lDestinationStream = null;
@@ -356,6 +356,7 @@ namespace ObbeZa.Class
                 string lCompressedFileWithoutExtension = String.Empty;
                 string lExtension = String.Empty;
                 string[] lChunkFiles = Directory.GetFiles(lPath, String.Format("{0}*" + Settings.Default.oChunkExtensions, Path.GetFileNameWithoutExtension(paramFileName)));
+                Array.Sort(lChunkFiles, StringComparer.Ordinal);
                 string lBufferCompressedFileName = String.Empty;
                 int lSourceBytes = 0;
 

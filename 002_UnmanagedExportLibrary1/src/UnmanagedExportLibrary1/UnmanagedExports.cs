@@ -70,6 +70,7 @@ namespace UnmanagedExportLibrary1
             {
                 // Each entry is "hash,name,size" joined by commas, so a file name that contains a
                 // comma makes the text ambiguous to split.
+                arlFileSplitsLst[c].pFileHash = arlBP.mCheckFileHash(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(paramFileName), arlFileSplitsLst[c].pFileName));
                 arlFileSplits[c] = string.Format("{0},{1},{2}", arlFileSplitsLst[c].pFileHash,arlFileSplitsLst[c].pFileName, arlFileSplitsLst[c].pFileSize);
             }
 

@@ -159,9 +159,9 @@ namespace UnmanagedExportLibrary1.eldenoClass
                                     chunkSize = bytesRead;
                                 destFileWriter.Write(buffer, 0, bytesRead);
                                 currChunkSize += bytesRead;
+                                chunk.pFileSize = currChunkSize;
                                 if (currChunkSize > chunkSize)
                                 {
-                                    chunk.pFileSize = currChunkSize;
                                     destFileWriter.Close();
                                     destFileWriter.Dispose();
                                     destFileWriter = null;
@@ -265,6 +265,7 @@ namespace UnmanagedExportLibrary1.eldenoClass
                 lastNameWithoutExtension = string.Empty;
                 originalExtension = string.Empty;
                 string[] FilesToJoin = Directory.GetFiles(directoryName, string.Format("{0}*.hbk", Path.GetFileNameWithoutExtension(paramFileName)));
+                Array.Sort(FilesToJoin, StringComparer.Ordinal);
                 string lastPart = string.Empty;
                 int bytesRead = 0;
                 lastNameWithoutExtension = Path.GetFileNameWithoutExtension(paramFileName);
