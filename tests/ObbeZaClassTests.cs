@@ -94,11 +94,12 @@ namespace Tests
         }
 
         [Theory]
-        [InlineData(150000, 3)] // the last chunk is added after the read loop
-        [InlineData(200000, 2)] // the last chunk is closed inside the read loop
-        public void SplitGivesChunksWithTheirSizes(int paramLength, int paramChunks)
+        [InlineData(150000, 3, false)] // the last chunk is added after the read loop
+        [InlineData(200000, 2, true)] // the last chunk is closed inside the read loop; a relative folder
+        public void SplitGivesChunksWithTheirSizes(int paramLength, int paramChunks, bool paramRelative)
         {
-            string lFileName = TestFiles.mNewFolder() + "a.bak";
+            string lFolder = paramRelative ? Directory.CreateDirectory("split-" + Guid.NewGuid().ToString("N")).Name + "/" : TestFiles.mNewFolder();
+            string lFileName = lFolder + "a.bak";
             TestFiles.mNewFile(lFileName, paramLength);
 
             List<CBackupFile> lChunks = fProcess.mSplitFile(lFileName, paramChunks);

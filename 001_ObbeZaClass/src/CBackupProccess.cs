@@ -227,7 +227,7 @@ namespace ObbeZa.Class
                                     lCurrentFileSize = 0;
                                     string lFileName = Path.Combine(Path.GetDirectoryName(paramFileName),
                                                                     String.Format("{0}_{1}" + Settings.Default.oChunkExtensions,
-                                                                                    paramFileName,
+                                                                                    Path.GetFileName(paramFileName),
                                                                                     lCounter.ToString().
                                                                                         PadLeft(Convert.ToInt32(paramNumberOfFiles).
                                                                                             ToString().Length, '0')));

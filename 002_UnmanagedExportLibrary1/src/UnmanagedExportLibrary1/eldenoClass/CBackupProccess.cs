@@ -150,7 +150,7 @@ namespace UnmanagedExportLibrary1.eldenoClass
                                 {
                                     chunk = new CBackupFile();
                                     currChunkSize = 0;
-                                    String chunkPath = Path.Combine(Path.GetDirectoryName(paramFileName), String.Format("{0}_{1}.hbk", paramFileName, chunkCount.ToString().PadLeft(((System.Convert.ToInt32(paramNumberOfFiles))).ToString().Length, '0')));
+                                    String chunkPath = Path.Combine(Path.GetDirectoryName(paramFileName), String.Format("{0}_{1}.hbk", Path.GetFileName(paramFileName), chunkCount.ToString().PadLeft(((System.Convert.ToInt32(paramNumberOfFiles))).ToString().Length, '0')));
                                     chunk.pFileName = Path.GetFileName(chunkPath);
                                     destFileWriter = new FileStream(chunkPath, FileMode.Create, FileAccess.Write);
                                     chunkCount++;
