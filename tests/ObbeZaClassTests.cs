@@ -116,16 +116,40 @@ namespace Tests
             string lFileName = TestFiles.mNewFolder() + "a.bak";
             byte[] lData = TestFiles.mNewFile(lFileName, 300000);
             string lHash = fProcess.mCheckFileHash(lFileName);
+            TestFiles.mNewFile(lFileName + "2", 1000); // another backup's chunk beside them is not joined
+            fProcess.mSplitFile(lFileName + "2", 1);
 
             fProcess.mSplitFile(lFileName, 3);
             File.Delete(lFileName);
             Assert.True(fProcess.mJoinFile(lFileName, lHash));
             Assert.Equal(lData, File.ReadAllBytes(lFileName));
-            Assert.Empty(Directory.GetFiles(Path.GetDirectoryName(lFileName), "*.hbk"));
+            Assert.Equal(new[] { "a.bak2_0.hbk" }, Directory.GetFiles(Path.GetDirectoryName(lFileName), "*.hbk").Select(Path.GetFileName));
 
             fProcess.mSplitFile(lFileName, 3);
             File.Delete(lFileName);
             Assert.False(fProcess.mJoinFile(lFileName, "00-00"));
+
+            // a chunk that cannot be read is kept, and the join says false
+            fProcess.mSplitFile(lFileName, 3);
+            File.Delete(lFileName);
+            using (new FileStream(lFileName + "_1.hbk", FileMode.Open, FileAccess.Read, FileShare.None))
+                Assert.False(fProcess.mJoinFile(lFileName, lHash));
+            Assert.True(File.Exists(lFileName + "_1.hbk"));
+        }
+
+        [Fact]
+        public void SplitThatCannotWriteAChunkThrowsAndLeavesNoChunk()
+        {
+            // both libraries' copies of mSplitFile
+            foreach (Func<string, object> lSplit in new Func<string, object>[] { x => fProcess.mSplitFile(x, 2), x => UnmanagedExportLibrary1.UnmanagedExports.mSplitFile(x, 2) })
+            {
+                string lFileName = TestFiles.mNewFolder() + "a.bak";
+                TestFiles.mNewFile(lFileName, 200000);
+                Directory.CreateDirectory(lFileName + "_1.hbk");
+
+                Assert.ThrowsAny<Exception>(() => lSplit(lFileName));
+                Assert.False(File.Exists(lFileName + "_0.hbk"));
+            }
         }
     }
 

@@ -37,9 +37,18 @@ namespace Tests
                 Assert.Equal(UnmanagedExports.mCheckFileHash(lFolder + lEntry[1]), lEntry[0]);
             Assert.Equal(170000, lEntries.Sum(x => double.Parse(x[2])));
 
+            TestFiles.mNewFile(lFileName + "2", 1000); // another backup's chunk beside them is not joined
+            UnmanagedExports.mSplitFile(lFileName + "2", 1);
             File.Delete(lFileName);
             Assert.True(new UnmanagedExportLibrary1.eldenoClass.CBackupProccess().mJoinFile(lFileName, lHash));
             Assert.Equal(lData, File.ReadAllBytes(lFileName));
+
+            // a chunk that cannot be read is kept, and the join says false
+            UnmanagedExports.mSplitFile(lFileName, 2);
+            File.Delete(lFileName);
+            using (new FileStream(lFileName + "_1.hbk", FileMode.Open, FileAccess.Read, FileShare.None))
+                Assert.False(new UnmanagedExportLibrary1.eldenoClass.CBackupProccess().mJoinFile(lFileName, lHash));
+            Assert.True(File.Exists(lFileName + "_1.hbk"));
         }
 
         [Fact]

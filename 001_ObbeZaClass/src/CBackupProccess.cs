@@ -258,9 +258,17 @@ namespace ObbeZa.Class
                         }
                         catch (Exception eException)
                         {
+                            if (lDestinationStream != null)
+                            {
+                                lDestinationStream.Dispose();
+                                lList.Add(lCBackupFile);
+                            }
+                            foreach (CBackupFile lChunk in lList)
+                                File.Delete(Path.Combine(Path.GetDirectoryName(paramFileName), lChunk.pFileName));
                             lList = new List<CBackupFile>();
                             EventLog.WriteEntry(String.Format("{0} : {1}", THISNAMESPACE, METHODNAME), eException.Message,
                                                 EventLogEntryType.Error);
+                            throw;
                         }
                         finally
                         {
@@ -355,7 +363,7 @@ namespace ObbeZa.Class
                 string lFileNameWithoutExtension = String.Empty;
                 string lCompressedFileWithoutExtension = String.Empty;
                 string lExtension = String.Empty;
-                string[] lChunkFiles = Directory.GetFiles(lPath, String.Format("{0}*" + Settings.Default.oChunkExtensions, Path.GetFileNameWithoutExtension(paramFileName)));
+                string[] lChunkFiles = Directory.GetFiles(lPath, String.Format("{0}_*" + Settings.Default.oChunkExtensions, Path.GetFileName(paramFileName)));
                 Array.Sort(lChunkFiles, StringComparer.Ordinal);
                 string lBufferCompressedFileName = String.Empty;
                 int lSourceBytes = 0;
@@ -406,7 +414,7 @@ namespace ObbeZa.Class
                         if (stream != null)
                             stream.Close();
 
-                        if (File.Exists(ChunkFile))
+                        if (lFlag && File.Exists(ChunkFile))
                             File.Delete(ChunkFile);
 
                         lBufferCompressedFileName = lCompressedFileWithoutExtension;

@@ -138,13 +138,15 @@ namespace ObbeZa.Class
             }
             catch (Exception ex)
             {
-                // A failed start is never reported to the manager, so this state change is the
-                // only record of it.
+                // A failed start is reported to the manager as Retry, which runs the job again
+                // while retries are left and drops it after the last.
                 if (fRetrys < fMaxRetries)
                     fEnumState = EnumState.Retry;
                 else
                     fEnumState = EnumState.Cancel;
                 EventLog.WriteEntry("Eldeno®", "mRun : Thread name " + this.fCode + "  " + ex.Message, EventLogEntryType.Error);
+                if (fConfirmFinishThreadDelegate != null)
+                    fConfirmFinishThreadDelegate(EnumState.Retry, fCode);
             }
         }
         /// <summary>

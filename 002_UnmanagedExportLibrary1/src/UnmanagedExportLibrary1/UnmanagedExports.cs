@@ -54,6 +54,7 @@ namespace UnmanagedExportLibrary1
         }
 
         [DllExport("mSplitFile", CallingConvention = CallingConvention.Cdecl)]
+        [return: MarshalAs(UnmanagedType.SafeArray, SafeArraySubType = VarEnum.VT_BSTR)]
         public static string[] mSplitFile([MarshalAs(UnmanagedType.LPWStr)]string paramFileName, double paramNumberOfFiles)
         {
             string[] arlFileSplits;

@@ -171,8 +171,16 @@ namespace UnmanagedExportLibrary1.eldenoClass
                         }
                         catch (Exception ex)
                         {
+                            if (destFileWriter != null)
+                            {
+                                destFileWriter.Dispose();
+                                fileList.Add(chunk);
+                            }
+                            foreach (CBackupFile writtenChunk in fileList)
+                                File.Delete(Path.Combine(Path.GetDirectoryName(paramFileName), writtenChunk.pFileName));
                             fileList = new List<CBackupFile>();
                             System.Diagnostics.EventLog.WriteEntry("ObbeZa.Class : CBackupProccess : mSplitFile(param 2)", ex.Message, System.Diagnostics.EventLogEntryType.Error);
+                            throw;
                         }
                         finally
                         {
@@ -264,7 +272,7 @@ namespace UnmanagedExportLibrary1.eldenoClass
                 actualNameWithoutExtension = string.Empty;
                 lastNameWithoutExtension = string.Empty;
                 originalExtension = string.Empty;
-                string[] FilesToJoin = Directory.GetFiles(directoryName, string.Format("{0}*.hbk", Path.GetFileNameWithoutExtension(paramFileName)));
+                string[] FilesToJoin = Directory.GetFiles(directoryName, string.Format("{0}_*.hbk", Path.GetFileName(paramFileName)));
                 Array.Sort(FilesToJoin, StringComparer.Ordinal);
                 string lastPart = string.Empty;
                 int bytesRead = 0;
@@ -304,7 +312,7 @@ namespace UnmanagedExportLibrary1.eldenoClass
                     {
                         if (srcFileReader != null)
                             srcFileReader.Close();
-                        if (File.Exists(chunkFile))
+                        if (returnValue && File.Exists(chunkFile))
                             File.Delete(chunkFile);
                         lastPart = lastNameWithoutExtension;
                     }
