@@ -360,7 +360,6 @@ namespace ObbeZa.Class
             {
                 string lPath = Path.GetDirectoryName(paramFileName);
 
-                string lFileNameWithoutExtension = String.Empty;
                 string lCompressedFileWithoutExtension = String.Empty;
                 string lExtension = String.Empty;
                 string[] lChunkFiles = Directory.GetFiles(lPath, String.Format("{0}_*" + Settings.Default.oChunkExtensions, Path.GetFileName(paramFileName)));
@@ -373,8 +372,6 @@ namespace ObbeZa.Class
 
                 foreach (String ChunkFile in lChunkFiles)
                 {
-                    lFileNameWithoutExtension = Path.GetFileNameWithoutExtension(ChunkFile);
-
                     if (!lBufferCompressedFileName.Equals(lCompressedFileWithoutExtension))
                     {
                         //Si viene un archivo anterior lo cerramos
@@ -638,8 +635,7 @@ namespace ObbeZa.Class
             {
                 if (!String.IsNullOrEmpty(paramXML))
                 {
-                    XDocument xmlData = new XDocument();
-                    xmlData = XDocument.Parse(paramXML);
+                    XDocument xmlData = XDocument.Parse(paramXML);
                     lUser = xmlData.Root.Attribute("Usuario").Value;
                 }
             }
@@ -662,8 +658,7 @@ namespace ObbeZa.Class
             {
                 if (!String.IsNullOrEmpty(paramXmlData))
                 {
-                    XDocument xmlData = new XDocument();
-                    xmlData = XDocument.Parse(paramXmlData);
+                    XDocument xmlData = XDocument.Parse(paramXmlData);
                     var lInstance = xmlData.Root.Attribute("Instancia").Value;
 
                     XmlDocument lPendingInfoXML = new XmlDocument();
@@ -704,8 +699,7 @@ namespace ObbeZa.Class
             {
                 if (!String.IsNullOrEmpty(paramXML))
                 {
-                    XDocument xmlData = new XDocument();
-                    xmlData = XDocument.Parse(paramXML);
+                    XDocument xmlData = XDocument.Parse(paramXML);
                     lInstance = xmlData.Root.Attribute("Instancia").Value;
                 }
             }

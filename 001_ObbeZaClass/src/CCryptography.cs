@@ -21,8 +21,6 @@ namespace ObbeZa.Class
 
         static CCryptography()
         {
-            fKey = null;
-            fIV = null;
             fKey = Convert.FromBase64String("AAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAA=");
             fIV = Convert.FromBase64String("AAAAAAAAAAAAAAAAAAAAAA==");
         }

@@ -58,7 +58,7 @@ namespace UnmanagedExportLibrary1
         public static string[] mSplitFile([MarshalAs(UnmanagedType.LPWStr)]string paramFileName, double paramNumberOfFiles)
         {
             string[] arlFileSplits;
-            List<UnmanagedExportLibrary1.eldenoClass.CBackupFile> arlFileSplitsLst = new List<UnmanagedExportLibrary1.eldenoClass.CBackupFile>();
+            List<UnmanagedExportLibrary1.eldenoClass.CBackupFile> arlFileSplitsLst;
             UnmanagedExportLibrary1.eldenoClass.CBackupProccess arlBP = new UnmanagedExportLibrary1.eldenoClass.CBackupProccess();
 
             // The array has one entry per part returned by the split, in the same order, so its

@@ -104,7 +104,7 @@ namespace UnmanagedExportLibrary1.eldenoClass
             {
                 MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
                 byte[] hashValue;
-                using (FileStream file = new FileStream(paramFileName, System.IO.FileMode.Open, System.IO.FileAccess.Read, FileShare.Read, int.Parse("2048000")))
+                using (FileStream file = new FileStream(paramFileName, System.IO.FileMode.Open, System.IO.FileAccess.Read, FileShare.Read, 2048000))
                 {
                     hashValue = md5.ComputeHash(file);
                     file.Close();
@@ -135,7 +135,7 @@ namespace UnmanagedExportLibrary1.eldenoClass
             try
             {
                 long fileSize = new FileInfo(paramFileName).Length;
-                Int32 chunkSize = (int)Math.Ceiling(fileSize / (paramNumberOfFiles));
+                Int32 chunkSize = (int)Math.Ceiling(fileSize / paramNumberOfFiles);
                 if (File.Exists(paramFileName))
                 {
                     CBackupFile chunk = null;
@@ -150,7 +150,7 @@ namespace UnmanagedExportLibrary1.eldenoClass
                                 {
                                     chunk = new CBackupFile();
                                     currChunkSize = 0;
-                                    String chunkPath = Path.Combine(Path.GetDirectoryName(paramFileName), String.Format("{0}_{1}.hbk", Path.GetFileName(paramFileName), chunkCount.ToString().PadLeft(((System.Convert.ToInt32(paramNumberOfFiles))).ToString().Length, '0')));
+                                    String chunkPath = Path.Combine(Path.GetDirectoryName(paramFileName), String.Format("{0}_{1}.hbk", Path.GetFileName(paramFileName), chunkCount.ToString().PadLeft(System.Convert.ToInt32(paramNumberOfFiles).ToString().Length, '0')));
                                     chunk.pFileName = Path.GetFileName(chunkPath);
                                     destFileWriter = new FileStream(chunkPath, FileMode.Create, FileAccess.Write);
                                     chunkCount++;
@@ -264,14 +264,10 @@ namespace UnmanagedExportLibrary1.eldenoClass
             FileStream destFileWriter = null;
             string directoryName;
             string lastNameWithoutExtension = string.Empty;
-            string actualNameWithoutExtension = string.Empty;
             string originalExtension = string.Empty;
             try
             {
                 directoryName = Path.GetDirectoryName(paramFileName);
-                actualNameWithoutExtension = string.Empty;
-                lastNameWithoutExtension = string.Empty;
-                originalExtension = string.Empty;
                 string[] FilesToJoin = Directory.GetFiles(directoryName, string.Format("{0}_*.hbk", Path.GetFileName(paramFileName)));
                 Array.Sort(FilesToJoin, StringComparer.Ordinal);
                 string lastPart = string.Empty;
@@ -280,7 +276,6 @@ namespace UnmanagedExportLibrary1.eldenoClass
                 originalExtension = Path.GetExtension(paramFileName);
                 foreach (var chunkFile in FilesToJoin)
                 {
-                    actualNameWithoutExtension = Path.GetFileNameWithoutExtension(chunkFile);
                     if (!lastPart.Equals(lastNameWithoutExtension))
                     {
                         if (destFileWriter != null)
@@ -512,8 +507,7 @@ namespace UnmanagedExportLibrary1.eldenoClass
             {
                 if (!string.IsNullOrEmpty(paramXML))
                 {
-                    System.Xml.Linq.XDocument xml = new System.Xml.Linq.XDocument();
-                    xml = System.Xml.Linq.XDocument.Parse(paramXML);
+                    System.Xml.Linq.XDocument xml = System.Xml.Linq.XDocument.Parse(paramXML);
                     returnValue = xml.Root.Attribute("Usuario").Value;
                 }
             }
@@ -535,8 +529,7 @@ namespace UnmanagedExportLibrary1.eldenoClass
             {
                 if (!string.IsNullOrEmpty(paramXmlData))
                 {
-                    System.Xml.Linq.XDocument xml = new System.Xml.Linq.XDocument();
-                    xml = System.Xml.Linq.XDocument.Parse(paramXmlData);
+                    System.Xml.Linq.XDocument xml = System.Xml.Linq.XDocument.Parse(paramXmlData);
                     string instanceName = xml.Root.Attribute("Instancia").Value;
                     XmlDocument doc = new XmlDocument();
                     doc.LoadXml(paramXmlData);
@@ -585,8 +578,7 @@ namespace UnmanagedExportLibrary1.eldenoClass
             {
                 if (!string.IsNullOrEmpty(paramXML))
                 {
-                    System.Xml.Linq.XDocument xml = new System.Xml.Linq.XDocument();
-                    xml = System.Xml.Linq.XDocument.Parse(paramXML);
+                    System.Xml.Linq.XDocument xml = System.Xml.Linq.XDocument.Parse(paramXML);
                     returnValue = xml.Root.Attribute("Instancia").Value;
                 }
             }
