@@ -306,7 +306,7 @@ namespace ObbeZa.Class
         public string mGetBackupType(string paramXMLData)
         {
             const string METHODNAME = "mGetBackupType()";
-            string lBackipType = String.Empty;
+            string lBackupType = String.Empty;
             try
             {
                 XmlDocument lXMLData = new XmlDocument();
@@ -315,16 +315,16 @@ namespace ObbeZa.Class
                 XmlNodeList lNodes = lXMLData.GetElementsByTagName("BackupType");
                 foreach (XmlElement lNode in lNodes)
                 {
-                    lBackipType = lNode.InnerXml;
+                    lBackupType = lNode.InnerXml;
                 }
             }
             catch (Exception eException)
             {
-                lBackipType = String.Empty;
+                lBackupType = String.Empty;
                 EventLog.WriteEntry(String.Format("{0} : {1}: XmlData: {2}", THISNAMESPACE, METHODNAME, paramXMLData), eException.Message, EventLogEntryType.Error);
                 throw eException;
             }
-            return lBackipType;
+            return lBackupType;
         }
 
         public bool mGetBackupNotifyeMail(string paramXMLData)
@@ -370,7 +370,7 @@ namespace ObbeZa.Class
                 lCompressedFileWithoutExtension = Path.GetFileNameWithoutExtension(paramFileName);
                 lExtension = Path.GetExtension(paramFileName);
 
-                foreach (String ChunkFile in lChunkFiles)
+                foreach (String lChunkFile in lChunkFiles)
                 {
                     if (!lBufferCompressedFileName.Equals(lCompressedFileWithoutExtension))
                     {
@@ -390,13 +390,13 @@ namespace ObbeZa.Class
 
                     lSourceBytes = 0;
                     byte[] lBuffer = new byte[65536];
-                    FileStream stream = null;
+                    FileStream lChunkStream = null;
 
                     try
                     {
-                        stream = new FileStream(ChunkFile, FileMode.OpenOrCreate, FileAccess.Read);
+                        lChunkStream = new FileStream(lChunkFile, FileMode.OpenOrCreate, FileAccess.Read);
 
-                        while ((lSourceBytes = stream.Read(lBuffer, 0, lBuffer.Length)) > 0)
+                        while ((lSourceBytes = lChunkStream.Read(lBuffer, 0, lBuffer.Length)) > 0)
                         {
                             lDestinationStream.Write(lBuffer, 0, lSourceBytes);
                         }
@@ -408,11 +408,11 @@ namespace ObbeZa.Class
                     }
                     finally
                     {
-                        if (stream != null)
-                            stream.Close();
+                        if (lChunkStream != null)
+                            lChunkStream.Close();
 
-                        if (lFlag && File.Exists(ChunkFile))
-                            File.Delete(ChunkFile);
+                        if (lFlag && File.Exists(lChunkFile))
+                            File.Delete(lChunkFile);
 
                         lBufferCompressedFileName = lCompressedFileWithoutExtension;
                     }
@@ -664,19 +664,19 @@ namespace ObbeZa.Class
                     XmlDocument lPendingInfoXML = new XmlDocument();
                     lPendingInfoXML.XmlResolver = null;
                     lPendingInfoXML.LoadXml(paramXmlData);
-                    var lNode = String.Empty;
+                    var lBackupName = String.Empty;
                     var lNodes = lPendingInfoXML.GetElementsByTagName("BackUpName");
 
-                    foreach (XmlElement lNodee in lNodes)
+                    foreach (XmlElement lNode in lNodes)
                     {
-                        lNode = lNodee.InnerXml;
+                        lBackupName = lNode.InnerXml;
                     }
 
-                    lFileName = System.IO.Path.Combine(paramPathBackup + lInstance, lNode) ;
+                    lFileName = System.IO.Path.Combine(paramPathBackup + lInstance, lBackupName) ;
                     if (System.IO.File.Exists(lFileName))
                     {
                         if (!mIsInsideFolder(paramPathBackup + lInstance, lFileName))
-                            throw new UnauthorizedAccessException(String.Format("{0} : mDeleteFiles() : Invalid file name: {1}", THISNAMESPACE, lNode));
+                            throw new UnauthorizedAccessException(String.Format("{0} : mDeleteFiles() : Invalid file name: {1}", THISNAMESPACE, lBackupName));
                         System.IO.File.Delete(lFileName);
                     }
                 }

@@ -31,7 +31,7 @@ namespace ObbeZa.Class
 
         public static String mEncrypt(String paramString2Encrypt)
         {
-            String lEncriptedString = String.Empty;
+            String lEncryptedString = String.Empty;
 
             try
             {
@@ -39,21 +39,21 @@ namespace ObbeZa.Class
                 {
                     //Encrypt
                     byte[] lEncryptedArray = mEncryptStringToBytes_AES(paramString2Encrypt, fKey, fIV);
-                    lEncriptedString = Convert.ToBase64String(lEncryptedArray);
+                    lEncryptedString = Convert.ToBase64String(lEncryptedArray);
                 }
             }
             catch (Exception eExcepcion)
             {
-                lEncriptedString = String.Empty;
+                lEncryptedString = String.Empty;
                 throw new Exception(String.Format(EXCEPTIONTHREADTEMPLATE, THISNAMESPACE, "mEncrypt()", Thread.CurrentThread.Name, eExcepcion.Message));
             }
 
-            return lEncriptedString;
+            return lEncryptedString;
         }
 
         public static String mDecrypt(String paramString2Decrypt)
         {
-            String lDecriptedString = String.Empty;
+            String lDecryptedString = String.Empty;
             if (!String.IsNullOrEmpty(paramString2Decrypt))
             {
                 try
@@ -62,7 +62,7 @@ namespace ObbeZa.Class
                     byte[] lEncryptedArray = Convert.FromBase64String(paramString2Decrypt);
 
                     //Decrypt
-                    lDecriptedString = mDecryptStringFromBytes_AES(lEncryptedArray, fKey, fIV);
+                    lDecryptedString = mDecryptStringFromBytes_AES(lEncryptedArray, fKey, fIV);
                 }
                 catch (Exception eExcepcion)
                 {
@@ -70,7 +70,7 @@ namespace ObbeZa.Class
                 }
             }
 
-            return lDecriptedString;
+            return lDecryptedString;
         }
 
         #endregion

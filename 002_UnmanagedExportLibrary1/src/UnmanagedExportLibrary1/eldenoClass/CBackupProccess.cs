@@ -263,20 +263,20 @@ namespace UnmanagedExportLibrary1.eldenoClass
             bool returnValue = true;
             FileStream destFileWriter = null;
             string directoryName;
-            string lastNameWithoutExtension = string.Empty;
+            string fileNameWithoutExtension = string.Empty;
             string originalExtension = string.Empty;
             try
             {
                 directoryName = Path.GetDirectoryName(paramFileName);
-                string[] FilesToJoin = Directory.GetFiles(directoryName, string.Format("{0}_*.hbk", Path.GetFileName(paramFileName)));
-                Array.Sort(FilesToJoin, StringComparer.Ordinal);
+                string[] filesToJoin = Directory.GetFiles(directoryName, string.Format("{0}_*.hbk", Path.GetFileName(paramFileName)));
+                Array.Sort(filesToJoin, StringComparer.Ordinal);
                 string lastPart = string.Empty;
                 int bytesRead = 0;
-                lastNameWithoutExtension = Path.GetFileNameWithoutExtension(paramFileName);
+                fileNameWithoutExtension = Path.GetFileNameWithoutExtension(paramFileName);
                 originalExtension = Path.GetExtension(paramFileName);
-                foreach (var chunkFile in FilesToJoin)
+                foreach (var chunkFile in filesToJoin)
                 {
-                    if (!lastPart.Equals(lastNameWithoutExtension))
+                    if (!lastPart.Equals(fileNameWithoutExtension))
                     {
                         if (destFileWriter != null)
                         {
@@ -285,7 +285,7 @@ namespace UnmanagedExportLibrary1.eldenoClass
                         }
                         if (File.Exists(paramFileName))
                             File.Delete(paramFileName);
-                        destFileWriter = new FileStream(Path.Combine(directoryName, lastNameWithoutExtension + originalExtension), FileMode.OpenOrCreate, FileAccess.Write);
+                        destFileWriter = new FileStream(Path.Combine(directoryName, fileNameWithoutExtension + originalExtension), FileMode.OpenOrCreate, FileAccess.Write);
                     }
                     bytesRead = 0;
                     byte[] buffer = new byte[1024 * 64];
@@ -309,7 +309,7 @@ namespace UnmanagedExportLibrary1.eldenoClass
                             srcFileReader.Close();
                         if (returnValue && File.Exists(chunkFile))
                             File.Delete(chunkFile);
-                        lastPart = lastNameWithoutExtension;
+                        lastPart = fileNameWithoutExtension;
                     }
                 }
             }

@@ -74,20 +74,20 @@ namespace UnmanagedExportLibrary1.eldenoClass
       if (paramIV == null || paramIV.Length <= 0)
         throw new ArgumentNullException("IV");
 
-      MemoryStream encrypt = null;
+      MemoryStream memoryStream = null;
       CryptoStream cStream = null;
       StreamWriter sWriter = null;
-      RijndaelManaged cryptoc = null;
+      RijndaelManaged rijndael = null;
 
       try
       {
-        cryptoc = new RijndaelManaged();
-        cryptoc.Key = paramKey;
-        cryptoc.IV = paramIV;
-        ICryptoTransform encryptor = cryptoc.CreateEncryptor(cryptoc.Key, cryptoc.IV);
-        encrypt = new MemoryStream();
+        rijndael = new RijndaelManaged();
+        rijndael.Key = paramKey;
+        rijndael.IV = paramIV;
+        ICryptoTransform encryptor = rijndael.CreateEncryptor(rijndael.Key, rijndael.IV);
+        memoryStream = new MemoryStream();
 
-        cStream = new CryptoStream(encrypt, encryptor, CryptoStreamMode.Write);
+        cStream = new CryptoStream(memoryStream, encryptor, CryptoStreamMode.Write);
         sWriter = new StreamWriter(cStream);
         sWriter.Write(paramString2Encrypt);
       }
@@ -101,13 +101,13 @@ namespace UnmanagedExportLibrary1.eldenoClass
           sWriter.Close();
         if (cStream != null)
           cStream.Close();
-        if (encrypt != null)
-          encrypt.Close();
-        if (cryptoc != null)
-          cryptoc.Clear();
+        if (memoryStream != null)
+          memoryStream.Close();
+        if (rijndael != null)
+          rijndael.Clear();
       }
 
-      return encrypt.ToArray();
+      return memoryStream.ToArray();
     }
 
     private static string mDecryptStringFromBytes_AES(byte[] paramEncryptedBytes, byte[] paramKey, byte[] paramIV)
@@ -119,24 +119,24 @@ namespace UnmanagedExportLibrary1.eldenoClass
       if (paramIV == null || paramIV.Length <= 0)
         throw new ArgumentNullException("IV");
 
-      MemoryStream decrypt = null;
+      MemoryStream memoryStream = null;
       CryptoStream cStream = null;
       StreamReader sReader = null;
-      RijndaelManaged cryptoc = null;
-      string s = null;
+      RijndaelManaged rijndael = null;
+      string decryptedString = null;
 
       try
       {
-        cryptoc = new RijndaelManaged();
-        cryptoc.Key = paramKey;
-        cryptoc.IV = paramIV;
+        rijndael = new RijndaelManaged();
+        rijndael.Key = paramKey;
+        rijndael.IV = paramIV;
 
-        ICryptoTransform decryptor = cryptoc.CreateDecryptor(cryptoc.Key, cryptoc.IV);
-        decrypt = new MemoryStream(paramEncryptedBytes);
-        cStream = new CryptoStream(decrypt, decryptor, CryptoStreamMode.Read);
+        ICryptoTransform decryptor = rijndael.CreateDecryptor(rijndael.Key, rijndael.IV);
+        memoryStream = new MemoryStream(paramEncryptedBytes);
+        cStream = new CryptoStream(memoryStream, decryptor, CryptoStreamMode.Read);
 
         sReader = new StreamReader(cStream);
-        s = sReader.ReadToEnd();
+        decryptedString = sReader.ReadToEnd();
       }
       catch (Exception ex)
       {
@@ -148,13 +148,13 @@ namespace UnmanagedExportLibrary1.eldenoClass
           sReader.Close();
         if (cStream != null)
           cStream.Close();
-        if (decrypt != null)
-          decrypt.Close();
-        if (cryptoc != null)
-          cryptoc.Clear();
+        if (memoryStream != null)
+          memoryStream.Close();
+        if (rijndael != null)
+          rijndael.Clear();
       }
 
-      return s;
+      return decryptedString;
     }
     #endregion
   }
