@@ -256,7 +256,7 @@ namespace ObbeZa.Class
 
 
                         }
-                        catch (Exception eException)
+                        catch
                         {
                             if (lDestinationStream != null)
                             {
@@ -265,9 +265,6 @@ namespace ObbeZa.Class
                             }
                             foreach (CBackupFile lChunk in lList)
                                 File.Delete(Path.Combine(Path.GetDirectoryName(paramFileName), lChunk.pFileName));
-                            lList = new List<CBackupFile>();
-                            EventLog.WriteEntry(String.Format("{0} : {1}", THISNAMESPACE, METHODNAME), eException.Message,
-                                                EventLogEntryType.Error);
                             throw;
                         }
                         finally

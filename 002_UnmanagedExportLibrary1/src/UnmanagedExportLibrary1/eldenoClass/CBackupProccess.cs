@@ -169,7 +169,7 @@ namespace UnmanagedExportLibrary1.eldenoClass
                                 }
                             }
                         }
-                        catch (Exception ex)
+                        catch
                         {
                             if (destFileWriter != null)
                             {
@@ -178,8 +178,6 @@ namespace UnmanagedExportLibrary1.eldenoClass
                             }
                             foreach (CBackupFile writtenChunk in fileList)
                                 File.Delete(Path.Combine(Path.GetDirectoryName(paramFileName), writtenChunk.pFileName));
-                            fileList = new List<CBackupFile>();
-                            System.Diagnostics.EventLog.WriteEntry("ObbeZa.Class : CBackupProccess : mSplitFile(param 2)", ex.Message, System.Diagnostics.EventLogEntryType.Error);
                             throw;
                         }
                         finally
